@@ -6,7 +6,7 @@ namespace SchLibGenerationTool.Common
 		/// Nulls sort after values: (null, null) gives 0, (x, null) gives −1, (null, y) gives 1,
 		/// all returning true. Two non-null values return true with 0 only when they are equal.
 		/// </summary>
-		public static bool TryCompare(object x, object y, out int result)
+		public static bool TryCompare(this object x, object y, out int result)
 		{
 			if (y == null)
 			{

@@ -1,0 +1,10 @@
+namespace SchLibGenerationTool.Source_Code.Model
+{
+	public enum Sides
+	{
+		Left,
+		Right,
+		Top,
+		Bottom
+	}
+}
