@@ -24,5 +24,13 @@ namespace SchLibGenerationTool.Source_Code.Model
 		public string Description { get; set; }
 
 		public Sides Side { get; set; }
+
+		/// <summary>
+		/// A copy with the same Id, so a paste can fill copies and change nothing when it fails.
+		/// </summary>
+		public Pin Clone()
+		{
+			return (Pin)MemberwiseClone();
+		}
 	}
 }

@@ -411,7 +411,7 @@ namespace SchLibGenerationTool.Source_Code.ViewModel
                     return result;
                 }
 
-                result.Pins = Pins.ToList();
+                result.Pins = Pins.Select(m => m.Clone()).ToList();
                 return result;
             }
 
@@ -422,7 +422,7 @@ namespace SchLibGenerationTool.Source_Code.ViewModel
             result.LastColumnIndex = Int32.MinValue;
             result.LastRowIndex = Int32.MinValue;
 
-            result.Pins = Pins.ToList();
+            result.Pins = Pins.Select(m => m.Clone()).ToList();
             foreach (var cell in SelectedCells)
             {
                 if (result.FirstRowIndex > cell.RowIndex)

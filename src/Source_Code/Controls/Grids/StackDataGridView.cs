@@ -825,7 +825,8 @@ namespace SchLibGenerationTool.Source_Code.Controls.Grids
 		{
 			if (rowsCount > 0)
 			{
-				Int32 oldFirstRowIndex = FirstDisplayedCell.RowIndex;
+				// Mono never sets FirstDisplayedCell; the first scrolling row is the same row.
+				Int32 oldFirstRowIndex = FirstDisplayedScrollingRowIndex;
 				if (firstRowIndex < oldFirstRowIndex) {
 					FirstDisplayedScrollingRowIndex = firstRowIndex;
 				}
