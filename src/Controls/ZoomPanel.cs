@@ -245,6 +245,15 @@ namespace SchLibGenerationTool.Controls
                 // Renders the panel and its children into the shared canvas, which image then
                 // points to.
                 panel.DrawToBitmap(panelCanvas, new Rectangle(0, 0, panelCanvas.Width, panelCanvas.Height));
+                // Mono's DrawToBitmap paints the control alone, without its children, and does not
+                // move the drawing to the target's location, so children at (0, 0) are drawn here.
+                if (Type.GetType("Mono.Runtime") != null)
+                {
+                    foreach (Control child in panel.Controls)
+                    {
+                        child.DrawToBitmap(panelCanvas, child.Bounds);
+                    }
+                }
                 image = panelCanvas;                
 
                 Invalidate();

@@ -8,5 +8,13 @@ namespace SchLibGenerationTool.View
 		{
 			return null;
 		}
+
+		public static void ShowSymbolWizard(Source_Code.ViewModel.SymbolWizardViewModel viewModel)
+		{
+			using (var form = new SymbolWizardForm(viewModel))
+			{
+				form.ShowDialog();
+			}
+		}
 	}
 }

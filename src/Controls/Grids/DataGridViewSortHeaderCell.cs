@@ -42,6 +42,14 @@ namespace SchLibGenerationTool.Controls.Grids
             graphics.FillPolygon(Brushes.DimGray, glyph);
         }
 
+        /// <summary>
+        /// Lets the grid pass on a header click that Mono does not deliver to the cell.
+        /// </summary>
+        internal void MouseClick(DataGridViewCellMouseEventArgs e)
+        {
+            OnMouseClick(e);
+        }
+
         protected override void OnMouseClick(DataGridViewCellMouseEventArgs e)
         {
             base.OnMouseClick(e);

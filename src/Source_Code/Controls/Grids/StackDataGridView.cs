@@ -82,6 +82,17 @@ namespace SchLibGenerationTool.Source_Code.Controls.Grids
 			base.OnColumnAdded(e);
 		}
 		
+		protected override void OnColumnHeaderMouseClick(DataGridViewCellMouseEventArgs e)
+		{
+			base.OnColumnHeaderMouseClick(e);
+			// Mono raises only this event for a header click and never calls the header cell's
+			// OnMouseClick, so the click is handed to the sort header cell here.
+			if (Type.GetType("Mono.Runtime") != null && Columns[e.ColumnIndex].HeaderCell is DataGridViewSortHeaderCell cell)
+			{
+				cell.MouseClick(e);
+			}
+		}
+
 		protected override void OnCellContentDoubleClick(DataGridViewCellEventArgs e)
 		{
 			// A double click on a check box counts as one more click, so fast clicking still
@@ -825,7 +836,8 @@ namespace SchLibGenerationTool.Source_Code.Controls.Grids
 		{
 			if (rowsCount > 0)
 			{
-				Int32 oldFirstRowIndex = FirstDisplayedCell.RowIndex;
+				// Mono never fills in FirstDisplayedCell, so the first scrolling row stands in there.
+				Int32 oldFirstRowIndex = FirstDisplayedCell?.RowIndex ?? FirstDisplayedScrollingRowIndex;
 				if (firstRowIndex < oldFirstRowIndex) {
 					FirstDisplayedScrollingRowIndex = firstRowIndex;
 				}
