@@ -30,5 +30,13 @@ namespace SchLibGenerationTool.View
 			lastPositionColumns = new Dictionary<string, int>(viewModel.PositionColumns);
 			return viewModel.Lines;
 		}
+
+		public static void ShowSymbolWizard(Source_Code.ViewModel.SymbolWizardViewModel viewModel)
+		{
+			using (var form = new SymbolWizardForm(viewModel))
+			{
+				form.ShowDialog();
+			}
+		}
 	}
 }
