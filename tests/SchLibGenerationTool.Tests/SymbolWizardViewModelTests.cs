@@ -24,7 +24,7 @@ namespace SchLibGenerationTool.Tests
 		/// <summary>
 		/// Waits for the background recalculation to assign Pins.
 		/// </summary>
-		public static void WaitIdle(SymbolWizardViewModel viewModel)
+		internal static void WaitIdle(SymbolWizardViewModel viewModel)
 		{
 			var watch = Stopwatch.StartNew();
 			while (viewModel.IsBusy && watch.ElapsedMilliseconds < 5000)
