@@ -70,6 +70,7 @@ namespace SchLibGenerationTool.Controls.Grids
             using (var back = new SolidBrush(grid.BackgroundColor))
             using (var line = new Pen(SystemColors.Highlight))
             using (var text = new SolidBrush(grid.DefaultCellStyle.ForeColor))
+            using (var font = new Font(grid.Font, FontStyle.Bold))
             {
                 graphics.FillRectangle(back, rowBounds);
                 graphics.DrawLine(line, bounds.Left, bounds.Bottom - 2, bounds.Right, bounds.Bottom - 2);
@@ -77,7 +78,6 @@ namespace SchLibGenerationTool.Controls.Grids
                 var iconRect = new Rectangle(bounds.Left + IconLeft, bounds.Top + (bounds.Height - IconSize) / 2, IconSize, IconSize);
                 DrawIcon(graphics, iconRect, Group.Collapsed);
 
-                var font = new Font(grid.Font, FontStyle.Bold);
                 graphics.DrawString(Group.ToString(), font, text, bounds.Left + IconLeft + IconSize + 6,
                                     bounds.Top + (bounds.Height - font.Height) / 2);
             }
