@@ -15,17 +15,20 @@ namespace SchLibGenerationTool.Controls
         {
             // Stored for OnPaint.
             scaleFactor = factor;
+            base.ScaleControl(factor, specified);
         }
 
         protected override void OnPaint(PaintEventArgs e)
         {
             base.OnPaint(e);
-            Pen pen = new Pen(ForeColor);
-            e.Graphics.DrawLines(pen, new[] {
-                new Point(0, this.Height - (int)(3f * scaleFactor.Height)),
-                new Point(this.Width,
-                          this.Height - (int)(3f * scaleFactor.Height))
-            });
+            using (Pen pen = new Pen(ForeColor))
+            {
+                e.Graphics.DrawLines(pen, new[] {
+                    new Point(0, this.Height - (int)(3f * scaleFactor.Height)),
+                    new Point(this.Width,
+                              this.Height - (int)(3f * scaleFactor.Height))
+                });
+            }
         }
     }
 }

@@ -22,8 +22,10 @@ namespace SchLibGenerationTool.Controls
             {
                 e.Graphics.FillRectangles(brush, new[] { new RectangleF(0f, 0, Width, 4) });
             }
-            Pen borderPen = new Pen(Color.DimGray);
-            e.Graphics.DrawLines(borderPen, new[] { new Point(0, 0), new Point(this.Width, 0) });
+            using (Pen borderPen = new Pen(Color.DimGray))
+            {
+                e.Graphics.DrawLines(borderPen, new[] { new Point(0, 0), new Point(this.Width, 0) });
+            }
         }
     }
 }

@@ -115,10 +115,10 @@ namespace SchLibGenerationTool.Controls
         protected override bool IsInputKey(Keys keyData)
         {
             // Claiming the arrow keys stops them moving focus and routes them to OnKeyDown.
-            if ((( keyData & Keys.Right ) == Keys.Right)
-                || ((keyData & Keys.Left) == Keys.Left)
-                || ((keyData & Keys.Up ) == Keys.Up)
-                || ((keyData & Keys.Down) == Keys.Down))
+            if ((( keyData & Keys.KeyCode ) == Keys.Right)
+                || ((keyData & Keys.KeyCode) == Keys.Left)
+                || ((keyData & Keys.KeyCode ) == Keys.Up)
+                || ((keyData & Keys.KeyCode) == Keys.Down))
             {
                 return true;
             }

@@ -80,6 +80,12 @@ namespace SchLibGenerationTool.Tests
 
 			Assert.Equal("1", wizard.Lines.Single()[(int)PinProperty.Position]);
 			Assert.Equal(ImportWizardViewModel.NoSetColumn, wizard.PositionColumns["Side"]);
+
+			// With no text given there are no lines to fill.
+			wizard = new PinImportWizardViewModel();
+			wizard.SetLastPositionColumns(new Dictionary<string, int> { { "Position", 1 } });
+			wizard.Finish();
+			Assert.Null(wizard.Lines);
 		}
 	}
 }

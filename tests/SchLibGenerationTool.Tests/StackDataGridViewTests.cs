@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using SchLibGenerationTool.Controls.Grids;
 using SchLibGenerationTool.Model;
@@ -56,6 +58,30 @@ namespace SchLibGenerationTool.Tests
 			grid.Sort(grid.Columns["Designator"], SortOrder.None);
 
 			Assert.Equal(new[] { "VCC", "GND", "IN" }, VisibleNames());
+
+			// A comparer's order is not undone by the default sorting.
+			grid.Sort(Comparer<object>.Create((x, y) => string.CompareOrdinal(((Pin)y).DisplayName, ((Pin)x).DisplayName)));
+
+			Assert.Equal(new[] { "VCC", "IN", "GND" }, VisibleNames());
+
+			// An empty cell compares as no text.
+			var rows = grid.Rows.Cast<OutlookGridRow>().ToList();
+			rows[1].Cells[(int)PinProperty.Description].Value = "x";
+			Assert.Equal(-1, new OutlookGridRowComparer((int)PinProperty.Description, ListSortDirection.Ascending).Compare(rows[0], rows[1]));
+		}
+
+		[Fact]
+		public void EnterAfterAGroupEditStaysOnTheMovedRow()
+		{
+			grid.SetGroups(grid.Columns["GroupName"]);
+			// Rows: group A, GND, group B, VCC, IN. GND moves into a new last group C.
+			grid.CurrentCell = grid.Rows[1].Cells[(int)PinProperty.GroupName];
+			grid.BeginEdit(true);
+			grid.EditingControl.Text = "C";
+			typeof(StackDataGridView).GetMethod("ProcessDialogKey", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(grid, new object[] { Keys.Return });
+
+			Assert.Equal("C", pins[1].GroupName);
+			Assert.Equal("GND", grid.CurrentCell.OwningRow.Cells[(int)PinProperty.DisplayName].Value);
 		}
 
 		[Fact]

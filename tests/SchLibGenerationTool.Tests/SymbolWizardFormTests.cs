@@ -1,9 +1,13 @@
 using System.Diagnostics;
+using System.Drawing;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using DXP;
 using EDP;
+using SchLibGenerationTool.Controls;
+using SchLibGenerationTool.Controls.Combo;
 using SchLibGenerationTool.Controls.Grids;
 using SchLibGenerationTool.Source_Code.Controls.Grids;
 using SchLibGenerationTool.Source_Code.ViewModel;
@@ -49,6 +53,24 @@ namespace SchLibGenerationTool.Tests
 			{
 				GlobalVars.CurrentLibrary = null;
 			}
+		}
+
+		[Fact]
+		public void HeadersScaleWithTheFormAndTheStylePickerStopsWithIt()
+		{
+			GlobalVars.CurrentLibrary = null;
+			var form = new SymbolWizardForm(new SymbolWizardViewModel());
+			form.Show();
+			var header = Find<HeaderLabel>(form);
+			var height = header.Height;
+			form.Scale(new SizeF(1f, 2f));
+			Assert.Equal(2 * height, header.Height);
+
+			// The picker's button polls its drop-down with a timer.
+			var button = Find<ImageComboBox>(form).Controls[0];
+			var timer = (System.Windows.Forms.Timer)button.GetType().GetField("timer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(button);
+			form.Dispose();
+			Assert.False(timer.Enabled);
 		}
 
 		private static string[] Designators(DataGridView grid)

@@ -145,7 +145,8 @@ namespace SchLibGenerationTool.Controls.Combo {
                 // The drawing area is inset 4 px from the tile edges.
                 var textRect = new Rectangle(ClientRectangle.Left + 4, ClientRectangle.Top + 4, ClientRectangle.Width - 9, ClientRectangle.Height - 9);
 
-                e.Graphics.DrawString(data.Caption, Font, new SolidBrush(ForeColor), textRect);
+                using (var brush = new SolidBrush(ForeColor))
+                    e.Graphics.DrawString(data.Caption, Font, brush, textRect);
 
                 if (data.Image != null) {
                     // The picture starts one text line plus 4 px below the caption, in the
@@ -289,7 +290,8 @@ namespace SchLibGenerationTool.Controls.Combo {
 
 
             void OnPaintBorder(object sender, PaintEventArgs e)  {
-                e.Graphics.DrawRectangle(new Pen(Color.Black), ClientRectangle);
+                using (var pen = new Pen(Color.Black))
+                    e.Graphics.DrawRectangle(pen, ClientRectangle);
             }
 
             void BtnClicked(object sender, EventArgs e)  {
@@ -410,7 +412,15 @@ namespace SchLibGenerationTool.Controls.Combo {
                 if (selectedItem == null)
                     return ;
 
-                e.Graphics.DrawString(selectedItem.Caption, Font, new SolidBrush(ForeColor), paintRect);
+                using (var brush = new SolidBrush(ForeColor))
+                    e.Graphics.DrawString(selectedItem.Caption, Font, brush, paintRect);
+            }
+
+            protected override void Dispose(bool disposing) {
+                // The timer would tick on and keep the button alive after its form is gone.
+                if (disposing)
+                    timer.Dispose();
+                base.Dispose(disposing);
             }
 
 

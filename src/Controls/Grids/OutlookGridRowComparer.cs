@@ -24,7 +24,7 @@ namespace SchLibGenerationTool.Controls.Grids
             OutlookGridRow row1 = (OutlookGridRow)x;
             OutlookGridRow row2 = (OutlookGridRow)y;
 
-            return string.Compare(row1.Cells[columnIndex].Value.ToString(), row2.Cells[columnIndex].Value.ToString()) * ((direction == ListSortDirection.Ascending) ? 1 : -1);
+            return string.Compare(row1.Cells[columnIndex].Value?.ToString(), row2.Cells[columnIndex].Value?.ToString()) * ((direction == ListSortDirection.Ascending) ? 1 : -1);
         }
     }
 }

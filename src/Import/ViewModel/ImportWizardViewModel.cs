@@ -244,9 +244,9 @@ namespace SchLibGenerationTool.Import.ViewModel
             // next access.
             errorsLocation = null;
             Lines = null;
-            // If no real property is mapped, Lines stays null.
+            // If no real property is mapped, or no text was ever given, Lines stays null.
             var columns = PositionColumns.Where(m => m.Value != NoSetColumn && m.Key != DefaultHeader).Select(m => m.Value).ToList();
-            if (columns.Count > 0)
+            if (columns.Count > 0 && Data != null)
             {
                 FillLines(columns);
             }

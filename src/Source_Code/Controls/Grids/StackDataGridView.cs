@@ -140,6 +140,8 @@ namespace SchLibGenerationTool.Source_Code.Controls.Grids
 					bounds.Height -= 2;
 					e.Graphics.DrawRectangle(pen, bounds);
 				}
+				// Stops the grid painting the cell again over the border.
+				e.Handled = true;
 			}
 		}
 
@@ -159,10 +161,10 @@ namespace SchLibGenerationTool.Source_Code.Controls.Grids
 			{
 				freezeSelectionChanged = true;
 
-				// Taken before CommitEdit. A commit on the group column can refill the grid, which
-				// leaves the old CurrentCell object detached.
-				CellCoordinates currentCellCoordinate = GetCellCoordinates(CurrentCell);
 				CommitEdit(DataGridViewDataErrorContexts.Commit);
+				// Taken after CommitEdit. A commit on the group column can refill the grid and move
+				// the edited row, and the refill makes its cell current again at the new index.
+				CellCoordinates currentCellCoordinate = GetCellCoordinates(CurrentCell);
 
 				// With one cell selected, Enter moves down one row. On the last row, or with
 				// several cells selected, the cell stays where it was.
@@ -431,7 +433,7 @@ namespace SchLibGenerationTool.Source_Code.Controls.Grids
 			// When several rows are selected and the current cell is clicked again, the base
 			// handler is skipped so the selection survives. A writable check box is toggled in
 			// place.
-			if (SelectedCells.OfType<DataGridViewCell>().GroupBy(x => x.OwningRow).Count() > 1 && Rows[e.RowIndex].Cells[e.ColumnIndex] == CurrentCell) {
+			if (SelectedCells.OfType<DataGridViewCell>().GroupBy(x => x.OwningRow).Count() > 1 && e.ColumnIndex >= 0 && Rows[e.RowIndex].Cells[e.ColumnIndex] == CurrentCell) {
 				if (!CurrentCell.ReadOnly && CurrentCell is DataGridViewCheckBoxCell) {
 					CurrentCell.Value = !(Boolean) CurrentCell.Value;
 				}
@@ -467,7 +469,7 @@ namespace SchLibGenerationTool.Source_Code.Controls.Grids
 		/// a group header row before each run of equal group values. Only neighbouring rows are
 		/// compared, so a value split into two runs gets two groups.
 		/// </summary>
-		private void FillGrid()
+		private void FillGrid(bool useDefaultSorting = true)
 		{
 			// A nested call, e.g. from a cell value change raised while rows are added, returns at
 			// once. The finally block also runs on the early returns, so the count always goes
@@ -497,7 +499,7 @@ namespace SchLibGenerationTool.Source_Code.Controls.Grids
 					groupName = groupTemplate.Column.DataPropertyName;
 				}
 
-				if (DefaultSortingProvider != null)
+				if (useDefaultSorting && DefaultSortingProvider != null)
 				{
 					DefaultSortingProvider.SetSortConfig(multiSortOrders, groupName);
 					dataSourceRows.Sort(DefaultSortingProvider.Comparison);
@@ -731,7 +733,8 @@ namespace SchLibGenerationTool.Source_Code.Controls.Grids
 			}
 				
 			dataSourceRows.Sort(new DataSourceRowComparer(comparer));
-			FillGrid();
+			// The comparer's order is kept, so the default sorting is skipped this time.
+			FillGrid(false);
 		}
 		
 		public SortOrder GetSortOrder(String propertyName)
@@ -829,7 +832,7 @@ namespace SchLibGenerationTool.Source_Code.Controls.Grids
 		/// <summary>
 		/// Scrolls only when the first selected row is above the view, below it, or on the last
 		/// visible row with more rows selected, or when the selection runs past the bottom. With
-		/// rows 10–14 shown, a 3-row selection from 13 gives 14 − 13 = 1 &lt; 3, so it scrolls to
+		/// rows 10–14 shown, a 3-row selection from 13 gives 14 − 13 = 1 &lt; 3 − 1, so it scrolls to
 		/// 13.
 		/// </summary>
 		private void SetScrolIndex(Int32 firstRowIndex, Int32 rowsCount)
@@ -860,7 +863,7 @@ namespace SchLibGenerationTool.Source_Code.Controls.Grids
 						{
 							FirstDisplayedScrollingRowIndex = firstRowIndex;
 						}
-						else if (lastRowIndex - firstRowIndex < rowsCount) {
+						else if (lastRowIndex - firstRowIndex < rowsCount - 1) {
 							FirstDisplayedScrollingRowIndex = firstRowIndex;
 						}
 					}
