@@ -465,9 +465,10 @@ namespace SchLibGenerationTool.Source_Code.Controls.Grids
 		}
 
 		/// <summary>
-		/// Rebuilds all rows from dataSourceRows. It saves the selection by row id, sorts, and puts
-		/// a group header row before each run of equal group values. Only neighbouring rows are
-		/// compared, so a value split into two runs gets two groups.
+		/// Rebuilds all rows from dataSourceRows. It saves the selection by row id, sorts with
+		/// DefaultSortingProvider unless useDefaultSorting is false, and puts a group header row
+		/// before each run of equal group values. Only neighbouring rows are compared, so a value
+		/// split into two runs gets two groups.
 		/// </summary>
 		private void FillGrid(bool useDefaultSorting = true)
 		{
