@@ -97,7 +97,7 @@ namespace SchLibGenerationTool.Controls.Combo {
         #region Nested Types
 
         class ItemRadioButton : RadioButton {
-            static readonly Color SelecColor = Color.FromArgb(0, 102, 204);
+            static readonly Color SelectedColor = Color.FromArgb(0, 102, 204);
 
             readonly ItemData data;
 
@@ -159,7 +159,7 @@ namespace SchLibGenerationTool.Controls.Combo {
             }
 
             void SetColor(bool isSelected)  {
-                BackColor = isSelected ? SelecColor : Color.White;
+                BackColor = isSelected ? SelectedColor : Color.White;
                 ForeColor = isSelected ? Color.White : Color.Black;
             }
         }

@@ -19,7 +19,7 @@ namespace SchLibGenerationTool.Controls.Grids
         int Height { get; }
     }
 
-    public class OutlookgGridDefaultGroup : IOutlookGridGroup
+    public class OutlookGridDefaultGroup : IOutlookGridGroup
     {
         public DataGridViewColumn Column { get; set; }
 

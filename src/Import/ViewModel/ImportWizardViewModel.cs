@@ -12,7 +12,7 @@ namespace SchLibGenerationTool.Import.ViewModel
     /// <summary>
     /// Base for paste-import wizards. It splits raw text into a preview DataTable using the active
     /// delimiters, lets the user map table columns to named properties, then builds LineValues and
-    /// records every cell that IsValided rejects.
+    /// records every cell that IsValid rejects.
     /// </summary>
     public abstract class ImportWizardViewModel : ViewModelBase
     {
@@ -285,7 +285,7 @@ namespace SchLibGenerationTool.Import.ViewModel
                         // string here.
                         string str = String.Format("{0}", ((DataRow)row)[column]);
                         line.SetValue(propertyPosition, str);
-                        if (!IsValided(propertyPosition, str))
+                        if (!IsValid(propertyPosition, str))
                         {
                             // Errors are recorded by table column, not property index.
                             ErrorsLocation.AddErrorLocation(Lines.Count, column);
@@ -422,6 +422,6 @@ namespace SchLibGenerationTool.Import.ViewModel
         /// <summary>
         /// Returning false marks the cell in ErrorsLocation; the value is still stored.
         /// </summary>
-        protected abstract bool IsValided(int propertyIndex, string value);
+        protected abstract bool IsValid(int propertyIndex, string value);
     }
 }

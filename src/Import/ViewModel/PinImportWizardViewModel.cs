@@ -21,7 +21,7 @@ namespace SchLibGenerationTool.Import.ViewModel
         /// <summary>
         /// A value is valid when the paste could set it, tried on a scratch pin.
         /// </summary>
-        protected override bool IsValided(int propertyIndex, string value)
+        protected override bool IsValid(int propertyIndex, string value)
         {
             return PinFillHelper.SetPinValue(new Pin(), (PinProperty)propertyIndex, value);
         }

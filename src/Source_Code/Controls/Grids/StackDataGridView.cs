@@ -34,7 +34,7 @@ namespace SchLibGenerationTool.Source_Code.Controls.Grids
 		/// Column null means no grouping. FillGrid clones this template once per group, so its
 		/// Collapsed state is where new groups start.
 		/// </summary>
-		private readonly IOutlookGridGroup groupTemplate = new OutlookgGridDefaultGroup();
+		private readonly IOutlookGridGroup groupTemplate = new OutlookGridDefaultGroup();
 
 		private bool freezeSelectionChanged;
 
@@ -804,7 +804,7 @@ namespace SchLibGenerationTool.Source_Code.Controls.Grids
 				}
 			}
 
-			SetScrolIndex(firstRowIndex, rows.Count);
+			SetScrollIndex(firstRowIndex, rows.Count);
 		}
 
 		public Dictionary<Guid, List<Int32>> GetSelectedCells()
@@ -836,7 +836,7 @@ namespace SchLibGenerationTool.Source_Code.Controls.Grids
 		/// rows 10–14 shown, a 3-row selection from 13 gives 14 − 13 = 1 &lt; 3 − 1, so it scrolls to
 		/// 13.
 		/// </summary>
-		private void SetScrolIndex(Int32 firstRowIndex, Int32 rowsCount)
+		private void SetScrollIndex(Int32 firstRowIndex, Int32 rowsCount)
 		{
 			if (rowsCount > 0)
 			{
