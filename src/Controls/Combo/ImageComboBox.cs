@@ -14,7 +14,7 @@ namespace SchLibGenerationTool.Controls.Combo {
         /// <summary>
         /// Side length of a square tile in the popup grid. The grid is two tiles wide.
         /// </summary>
-        private const int CustomSize = 170;
+        private const int TileSize = 170;
 
         private IContainer components;
         private ImageComboButton button;
@@ -106,7 +106,7 @@ namespace SchLibGenerationTool.Controls.Combo {
             public ItemRadioButton(ItemData data)  {
                 this.data = data;
 
-                ClientSize = new Size(CustomSize, CustomSize);
+                ClientSize = new Size(TileSize, TileSize);
                 Appearance = Appearance.Button;
                 Name = "button1";
                 Visible = true;
@@ -269,23 +269,23 @@ namespace SchLibGenerationTool.Controls.Combo {
 
                 var height = 1;
                 for(var i = 0; i < Data.Length; i++) {
-                    var dt = Data[i];
+                    var item = Data[i];
                     // Tiles fill two columns, so each even index after 0 starts a new row. For 5
                     // items that gives 3 rows and a client area of 340 x 510.
                     if (i > 0 && i % 2 == 0) {
-                        y += CustomSize;
+                        y += TileSize;
                         x = 0;
                         height ++;
                     }
-                    buttons[i] = new ItemRadioButton(dt) { Location = new Point(x, y) };
+                    buttons[i] = new ItemRadioButton(item) { Location = new Point(x, y) };
                     Controls.Add(buttons[i]);
                     buttons[i].Click += BtnClicked;
                     // Keeps the current selection checked when Data is replaced.
-                    if (ReferenceEquals(selectedItem, dt))
+                    if (ReferenceEquals(selectedItem, item))
                         buttons[i].Checked = true;
-                    x += CustomSize;
+                    x += TileSize;
                 }
-                ClientSize = new Size(2 * CustomSize, CustomSize * height);
+                ClientSize = new Size(2 * TileSize, TileSize * height);
             }
 
 
@@ -374,10 +374,9 @@ namespace SchLibGenerationTool.Controls.Combo {
                 
                 popupWnd = new PopupWindow(imagePopup);
 
-                var screenRect = Bounds;
                 // Bounds is in parent coordinates. Converting it to screen coordinates puts the
                 // popup just under the button's bottom edge.
-                screenRect     = Parent.RectangleToScreen(screenRect);
+                var screenRect = Parent.RectangleToScreen(Bounds);
 
                 var popupLocation = new Point(screenRect.Left, screenRect.Bottom);
 
@@ -428,7 +427,7 @@ namespace SchLibGenerationTool.Controls.Combo {
             /// Polled every 30 ms. Once the popup has been shown and is hidden again, however it
             /// closed, the button pops back out and is re-enabled.
             /// </summary>
-            void OnCheckStatus(object myObject, EventArgs myEventArgs) {
+            void OnCheckStatus(object sender, EventArgs e) {
                 if(popupWnd != null && !popupWnd.Visible) {
                     Checked   = false;
                     Enabled = true;
