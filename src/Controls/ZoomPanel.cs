@@ -13,7 +13,7 @@ namespace SchLibGenerationTool.Controls
         /// <summary>
         /// Pixel side of the offscreen panel and of the image at zoom 1.
         /// </summary>
-        private const int CVIEWPORTSIZE = 1024;
+        private const int ViewportSize = 1024;
         private float zoomFactor = 1f;
         private Panel panel;
         private Image image;
@@ -39,7 +39,7 @@ namespace SchLibGenerationTool.Controls
                 // Zoom 0.3 gives (int)(1024*0.3) = 307 px. Stepping down by 0.1 from 0.3 stops
                 // near 0.1, because the next step gives size 0 and is ignored; factors of 100 and
                 // above are ignored too.
-                var size = (int)(CVIEWPORTSIZE * value);
+                var size = (int)(ViewportSize * value);
                 if (size > 0 && value < 100)
                 {
                     zoomFactor = value;
@@ -57,26 +57,25 @@ namespace SchLibGenerationTool.Controls
             ZoomFactor = 0.3f;
             // One canvas the panel's size, reused by every refresh.
             panelCanvas = new Bitmap(size, size);
-            var control = new Panel { Location = Point.Empty, Size = new Size(size, size) };
-            return control;
+            return new Panel { Location = Point.Empty, Size = new Size(size, size) };
         }
 
         private int MinWidth
         {
-            get { return AutoScrollMinSize.Height; }
+            get { return AutoScrollMinSize.Width; }
             set { AutoScrollMinSize = new Size(value, AutoScrollMinSize.Height); }
         }
 
         private int MinHeight
         {
-            get { return AutoScrollMinSize.Width; }
+            get { return AutoScrollMinSize.Height; }
             set { AutoScrollMinSize = new Size(AutoScrollMinSize.Width, value); }
         }
 
         public Control GetControl
         {
             // First access creates the panel; content is placed on it, not on ZoomPanel.
-            get { return panel ?? (panel = CreatePanel(CVIEWPORTSIZE)); }
+            get { return panel ?? (panel = CreatePanel(ViewportSize)); }
         }
 
         public void ZoomOut()
