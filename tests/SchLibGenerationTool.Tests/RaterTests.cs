@@ -1,7 +1,6 @@
 using System.Linq;
 using SchLibGenerationTool.Model;
 using SchLibGenerationTool.Raters;
-using SchLibGenerationTool.Source_Code.Model;
 using Xunit;
 
 namespace SchLibGenerationTool.Tests

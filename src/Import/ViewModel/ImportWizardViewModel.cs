@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Data;
-using Microsoft.Win32;
 
 using SchLibGenerationTool.Source_Code.Common;
 using SchLibGenerationTool.ViewModel;

@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using EDP;
 using SchLibGenerationTool.Common;
 using SchLibGenerationTool.Import;
-using SchLibGenerationTool.Import.ViewModel;
 using SchLibGenerationTool.Model;
 using SchLibGenerationTool.Raters;
 using SchLibGenerationTool.Source_Code.Common;
@@ -183,9 +182,9 @@ namespace SchLibGenerationTool.Source_Code.ViewModel
         /// <summary>
         /// Gets the list of existing pin electrical types
         /// </summary>
-        public List<EDP.TPinElectrical> ElectricalTypes
+        public List<TPinElectrical> ElectricalTypes
         {
-            get { return electricalTypes ?? (electricalTypes = Enum.GetValues(typeof(TPinElectrical)).Cast<EDP.TPinElectrical>().ToList()); }
+            get { return electricalTypes ?? (electricalTypes = Enum.GetValues(typeof(TPinElectrical)).Cast<TPinElectrical>().ToList()); }
         }
 
         /// <summary>

@@ -17,7 +17,7 @@ namespace SchLibGenerationTool.Source_Code.Common.Log
 			// ${extensionPath}. The check stops a second registration.
 			if (
 				!ConfigurationItemFactory.Default.LayoutRenderers
-				                         .TryGetDefinition("extensionPath", out var type))
+				                         .TryGetDefinition("extensionPath", out _))
 			{
 				ConfigurationItemFactory.Default.LayoutRenderers
 				.RegisterDefinition("extensionPath", typeof(ExtensionPathLayoutRenderer));
