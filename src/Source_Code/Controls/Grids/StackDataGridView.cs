@@ -60,7 +60,7 @@ namespace SchLibGenerationTool.Source_Code.Controls.Grids
 		/// </summary>
 		private int fillGridReentry;
 
-		private bool skipCellValueChanged;
+		private bool isChangingGroup;
 		
 		public StackDataGridView()
 		{
@@ -75,8 +75,7 @@ namespace SchLibGenerationTool.Source_Code.Controls.Grids
 		protected override void OnColumnAdded(DataGridViewColumnEventArgs e)
 		{
 			String headerText = e.Column.HeaderText;
-			DataGridViewSortHeaderCell cell = new DataGridViewSortHeaderCell();
-			e.Column.HeaderCell = cell;
+			e.Column.HeaderCell = new DataGridViewSortHeaderCell();
 			e.Column.HeaderText = headerText;
 			
 			base.OnColumnAdded(e);
@@ -648,17 +647,17 @@ namespace SchLibGenerationTool.Source_Code.Controls.Grids
 		public void BeginChangingGroup()
 		{
 			changingColumnsIndex.Clear();
-			skipCellValueChanged = true;
+			isChangingGroup = true;
 		}
 
 		public Boolean IsChangingGroup()
 		{
-			return skipCellValueChanged;
+			return isChangingGroup;
 		}
 
 		public void EndChangingGroup()
 		{
-			skipCellValueChanged = false;
+			isChangingGroup = false;
 			// Refills even when nothing changed during the batch.
 			FillGrid();
 		}
@@ -771,7 +770,7 @@ namespace SchLibGenerationTool.Source_Code.Controls.Grids
 
 			CurrentCell = null;
 
-			List<OutlookGridRow> rows = new List<OutlookGridRow>();;
+			List<OutlookGridRow> rows = new List<OutlookGridRow>();
 
 			foreach (Object obj in Rows) {
 				if (!(obj is OutlookGridRow row)) {
