@@ -227,9 +227,9 @@ namespace SchLibGenerationTool.Import.ViewModel
                 // The matching names are copied to a list first, because writing to the dictionary
                 // while enumerating it would throw.
                 var existsWithColumn = PositionColumns.Where(m => m.Value == columnIndex).Select(m => m.Key).ToList();
-                foreach (var row in existsWithColumn)
+                foreach (var existingName in existsWithColumn)
                 {
-                    PositionColumns[row] = NoSetColumn;
+                    PositionColumns[existingName] = NoSetColumn;
                 }
 
                 PositionColumns[name] = columnIndex;
@@ -251,7 +251,7 @@ namespace SchLibGenerationTool.Import.ViewModel
             }
             if (ErrorsLocation.Count >0)
             {
-                OnPropertyChanged("Errors");
+                OnPropertyChanged("ErrorsLocation");
             }
         }
 
