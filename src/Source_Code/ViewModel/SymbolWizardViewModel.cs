@@ -20,7 +20,7 @@ using SchLibGenerationTool.ViewModel;
 namespace SchLibGenerationTool.Source_Code.ViewModel
 {
     /// <summary>
-    /// Provises a ViewModel for Symbol Wizard view of schematic symbol generation tool
+    /// Provides a ViewModel for Symbol Wizard view of schematic symbol generation tool
     /// </summary>
     public class SymbolWizardViewModel : ViewModelBase
     {
@@ -250,8 +250,7 @@ namespace SchLibGenerationTool.Source_Code.ViewModel
             if (!CanCopyPins)
                 return;
 
-            var s = CellsToString(SelectedCells);
-            clipboardProvider.SetText(s);
+            clipboardProvider.SetText(CellsToString(SelectedCells));
         }
 
         /// <summary>
@@ -287,7 +286,7 @@ namespace SchLibGenerationTool.Source_Code.ViewModel
             var values = new LineValuesCollection();
             foreach (var line in lines)
             {
-                var lineValuesVm = new LineValues();
+                var lineValues = new LineValues();
 
                 // splits to columns by tabulator
                 var columns = line.Split(new[] { '\t' });
@@ -299,9 +298,9 @@ namespace SchLibGenerationTool.Source_Code.ViewModel
 
                     // Columns are offset by the first selected column, so pasting into column 2
                     // puts the first clipboard column into property 2.
-                    lineValuesVm.SetValue(pasteInfo.FirstColumnIndex + j, column); // sets value to the cell
+                    lineValues.SetValue(pasteInfo.FirstColumnIndex + j, column); // sets value to the cell
                 }
-                values.Add(lineValuesVm);
+                values.Add(lineValues);
             }
             if (TryFillPins(values, pasteInfo, pinList))
             {
@@ -326,7 +325,7 @@ namespace SchLibGenerationTool.Source_Code.ViewModel
         }
 
         /// <summary>
-        /// Pastes the data to pins from clilpaboard in smart manner
+        /// Pastes the data to pins from clipboard in smart manner
         /// </summary>
         public void SmartPastePins()
         {
@@ -346,7 +345,7 @@ namespace SchLibGenerationTool.Source_Code.ViewModel
             var pinListIndex = pasteInfo.FirstRowIndex;
             foreach (var line in lines) // reads lines
             {
-                // checks closing the boarder
+                // checks closing the border
                 if (pinListIndex > pasteInfo.LastRowIndex)
                     break;
 
@@ -362,7 +361,7 @@ namespace SchLibGenerationTool.Source_Code.ViewModel
 
                 var pin = pins[pinListIndex];
 
-                // checks closing the boarder
+                // checks closing the border
                 if (line.Count > maxColumns)
                 {
                     hasError = true;
