@@ -78,14 +78,14 @@ namespace SchLibGenerationTool.Raters
 	public class QuadPinRater : IPinRater
 	{
 		private static readonly Sides[] Order = { Sides.Left, Sides.Bottom, Sides.Right, Sides.Top };
-		private readonly int[] ends = new int[4];
+		private readonly int[] ends = new int[Order.Length];
 
 		public QuadPinRater(int pinCount)
 		{
 			var end = 0;
 			for (var i = 0; i < Order.Length; i++)
 			{
-				end += pinCount / 4 + (i < pinCount % 4 ? 1 : 0);
+				end += pinCount / Order.Length + (i < pinCount % Order.Length ? 1 : 0);
 				ends[i] = end;
 			}
 		}
